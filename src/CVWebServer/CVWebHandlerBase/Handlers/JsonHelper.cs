@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization.Json;
+using System.Text;
+
+namespace GALLANIX.WebServer.Handlers {
+    public class JsonHelper {
+
+        public static string Serialize<T>(T obj) {
+            DataContractJsonSerializer ser = new DataContractJsonSerializer(obj.GetType());
+            MemoryStream ms = new MemoryStream();
+            ser.WriteObject(ms, obj);
+            string jsonString = Encoding.GetEncoding(0).GetString(ms.ToArray());
+            return jsonString;
+
+        }
+        public static T Deserialize<T>(string json) {
+            T obj = Activator.CreateInstance<T>();
+            using (MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(json))) {
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(obj.GetType());
+                obj = (T)serializer.ReadObject(ms);
+            }
+            return obj;
+        }
+    }
+}
