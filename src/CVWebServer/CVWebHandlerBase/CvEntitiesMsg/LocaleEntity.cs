@@ -1,0 +1,6 @@
+namespace CvEntitiesMsg {
+    public class LocaleEntity {
+        public int localeId;
+        public string localeName;
+    }
+}

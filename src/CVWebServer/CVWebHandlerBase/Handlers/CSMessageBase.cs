@@ -1,0 +1,4 @@
+namespace GALLANIX.WebServer.Handlers {
+    public class CSMessageBase {
+    }
+}

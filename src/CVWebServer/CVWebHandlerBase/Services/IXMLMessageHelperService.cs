@@ -1,0 +1,4 @@
+namespace GALLANIX.WebServer.Services {
+    public interface IXMLMessageHelperService {
+    }
+}

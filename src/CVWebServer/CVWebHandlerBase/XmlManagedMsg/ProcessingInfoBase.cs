@@ -1,0 +1,6 @@
+using GALLANIX.WebServer.Handlers;
+
+namespace XmlManagedMsg {
+    public class ProcessingInfoBase : CSMessageBase {
+    }
+}
