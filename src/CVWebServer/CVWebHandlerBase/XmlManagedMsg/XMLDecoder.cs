@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,8 +8,10 @@ using System.Xml.Serialization;
 
 namespace XmlManagedMsg {
     public static class XMLDecoder {
+        private static readonly ConcurrentDictionary<string, Type> ManagedTypes = new ConcurrentDictionary<string, Type>();
+
         public static object ReadXml(string xml, object target) {
-            Type type = target?.GetType() ?? FindManagedType(XDocument.Parse(xml).Root.Name.LocalName);
+            Type type = target?.GetType() ?? ManagedTypes.GetOrAdd(XDocument.Parse(xml).Root.Name.LocalName, FindManagedType);
             object read = new XmlSerializer(type).Deserialize(new StringReader(xml));
             if (target == null) {
                 return read;
