@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
+using System.Text;
 using System.Threading.Tasks;
 using GALLANIX.WebServer.ExtensionMethods;
 using GALLANIX.WebServer.Handlers;
@@ -16,6 +17,12 @@ namespace CVWebHandlerBase.Tests {
     public class Note {
         [DataMember]
         public string text;
+    }
+
+    // What a host that registers the code-page encodings gets for code page 0 on Windows: its ANSI code page.
+    public class AnsiCodePageZero : EncodingProvider {
+        public override Encoding GetEncoding(int codepage) => codepage == 0 ? Encoding.Latin1 : null;
+        public override Encoding GetEncoding(string name) => null;
     }
 
     public class CVExtensionsTests {
@@ -41,6 +48,7 @@ namespace CVWebHandlerBase.Tests {
 
         [Fact]
         public void JsonHelperRoundTripsNonAscii() {
+            Encoding.RegisterProvider(new AnsiCodePageZero());
             string json = JsonHelper.Serialize(new Note { text = "Grüße, 東京" });
             Assert.Equal("Grüße, 東京", JsonHelper.Deserialize<Note>(json).text);
         }

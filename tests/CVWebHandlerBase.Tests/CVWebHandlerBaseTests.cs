@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
 using CvEntitiesMsg;
 using GALLANIX.WebServer.Handlers;
@@ -85,7 +87,7 @@ namespace CVWebHandlerBase.Tests {
         }
 
         [Fact]
-        public void GetServiceLogsMissingServicesAndFallsBackOnceTheScopeIsDisposed() {
+        public async Task GetServiceLogsMissingServicesFallsBackOnceTheScopeIsDisposedAndThrowsWithoutAProvider() {
             ServiceProvider root = Services();
             IServiceScope scope = root.CreateScope();
             JobHandler handler = Start(scope.ServiceProvider);
@@ -99,6 +101,11 @@ namespace CVWebHandlerBase.Tests {
                 Console.SetOut(console);
             }
             Assert.Contains("SEV_50_ERROR: requested service interface IXMLMessageHelperService", log.ToString());
+            Task<IWebSessionInfoService> withoutProvider;
+            using (ExecutionContext.SuppressFlow()) {
+                withoutProvider = Task.Run(() => handler.Service<IWebSessionInfoService>());
+            }
+            await Assert.ThrowsAsync<ArgumentNullException>(() => withoutProvider);
             scope.Dispose();
             Assert.Same(SharedBackend, handler.Service<IBackendProcessorService>());
         }

@@ -241,6 +241,8 @@ namespace GALLANIX.WebServer.Handlers {
                     } else {
                         throw ex;
                     }
+                } else {
+                    throw;
                 }
             }
             return service;

@@ -10,7 +10,7 @@ namespace GALLANIX.WebServer.Handlers {
             DataContractJsonSerializer ser = new DataContractJsonSerializer(obj.GetType());
             MemoryStream ms = new MemoryStream();
             ser.WriteObject(ms, obj);
-            string jsonString = Encoding.GetEncoding(0).GetString(ms.ToArray());
+            string jsonString = Encoding.UTF8.GetString(ms.ToArray());
             return jsonString;
 
         }
