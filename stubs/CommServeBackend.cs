@@ -13,23 +13,23 @@ namespace Stubs {
             _globalParams = globalParams;
         }
 
-        public Tuple<int, ProcessingInfoBase> HandleMessage(ProcessingInfoBase request, bool throwOnError, int userId, int localeId, string __lM, int __lN) {
+        public Tuple<int, ProcessingInfoBase> HandleMessage(ProcessingInfoBase request, bool throwOnError, int userId, int localeId, string callerMember, int callerLine) {
             return Tuple.Create(0, (ProcessingInfoBase)XMLDecoder.ReadXml(XMLEncoder.encode(request), null));
         }
 
-        public Tuple<int, ProcessingInfoBase> HandleMessage(ProcessingInfoBase request, Type[] expectedResponses, bool throwOnError, int userId, int localeId, string __lM, int __lN) {
-            return HandleMessage(request, throwOnError, userId, localeId, __lM, __lN);
+        public Tuple<int, ProcessingInfoBase> HandleMessage(ProcessingInfoBase request, Type[] expectedResponses, bool throwOnError, int userId, int localeId, string callerMember, int callerLine) {
+            return HandleMessage(request, throwOnError, userId, localeId, callerMember, callerLine);
         }
 
-        public Tuple<int, ProcessingInfoBase> HandleMessageAppManager(ProcessingInfoBase request, string xmlFeature, bool throwOnError, int userId, int localeId, string __lM, int __lN) {
-            return HandleMessage(request, throwOnError, userId, localeId, __lM, __lN);
+        public Tuple<int, ProcessingInfoBase> HandleMessageAppManager(ProcessingInfoBase request, string xmlFeature, bool throwOnError, int userId, int localeId, string callerMember, int callerLine) {
+            return HandleMessage(request, throwOnError, userId, localeId, callerMember, callerLine);
         }
 
-        public string GetGlobalParam(string paramName, string __lM, int __lN) {
+        public string GetGlobalParam(string paramName, string callerMember, int callerLine) {
             return _globalParams.TryGetValue(paramName, out string value) ? value : string.Empty;
         }
 
-        public T GetGlobalParam<T>(string paramName, T @default, string __lM, int __lN) {
+        public T GetGlobalParam<T>(string paramName, T @default, string callerMember, int callerLine) {
             return _globalParams.TryGetValue(paramName, out string value) ? (T)Convert.ChangeType(value, typeof(T)) : @default;
         }
     }

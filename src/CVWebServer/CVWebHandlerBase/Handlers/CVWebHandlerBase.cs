@@ -105,22 +105,22 @@ namespace GALLANIX.WebServer.Handlers {
 
         protected ProcessingInfoBase ProcessMessage(ProcessingInfoBase request, bool throwOnError = true,
                                                         int userId = -1, int localeId = -1,
-                                                    [CallerMemberName] string __lM = "", [CallerLineNumber] int __lN = 0)
+                                                    [CallerMemberName] string callerMember = "", [CallerLineNumber] int callerLine = 0)
         {
-            return CommServRef.HandleMessage(request, throwOnError, userId, localeId, __lM, __lN).Item2;
+            return CommServRef.HandleMessage(request, throwOnError, userId, localeId, callerMember, callerLine).Item2;
         }
 
         protected ProcessingInfoBase ProcessMessage(ProcessingInfoBase request, Type expectedResponse, bool throwOnError = true,
                                                         int userId = -1, int localeId = -1,
-                                                     [CallerMemberName] string __lM = "", [CallerLineNumber] int __lN = 0)
+                                                     [CallerMemberName] string callerMember = "", [CallerLineNumber] int callerLine = 0)
         {
-            return ProcessMessage(request, new Type[] { expectedResponse }, throwOnError, userId, localeId, __lM, __lN);
+            return ProcessMessage(request, new Type[] { expectedResponse }, throwOnError, userId, localeId, callerMember, callerLine);
         }
 
         protected ProcessingInfoBase ProcessMessage(CSMessageBase request, bool throwOnError = true, int userId = -1, int localeId = -1,
-                                                    [CallerMemberName] string __lM = "", [CallerLineNumber] int __lN = 0)
+                                                    [CallerMemberName] string callerMember = "", [CallerLineNumber] int callerLine = 0)
         {
-            return ProcessMessage(ConvertDataContractToManaged(request), throwOnError, userId, localeId, __lM, __lN);
+            return ProcessMessage(ConvertDataContractToManaged(request), throwOnError, userId, localeId, callerMember, callerLine);
         }
 
         private ProcessingInfoBase ConvertDataContractToManaged(CSMessageBase source)
@@ -133,23 +133,23 @@ namespace GALLANIX.WebServer.Handlers {
 
         protected ProcessingInfoBase ProcessMessage(ProcessingInfoBase request, Type expectedResponse1, Type expectedResponse2, bool throwOnError = true,
                                                         int userId = -1, int localeId = -1,
-                                                     [CallerMemberName] string __lM = "", [CallerLineNumber] int __lN = 0)
+                                                     [CallerMemberName] string callerMember = "", [CallerLineNumber] int callerLine = 0)
         {
-            return ProcessMessage(request, new Type[] { expectedResponse1, expectedResponse2 }, throwOnError, userId, localeId, __lM, __lN);
+            return ProcessMessage(request, new Type[] { expectedResponse1, expectedResponse2 }, throwOnError, userId, localeId, callerMember, callerLine);
         }
 
         protected ProcessingInfoBase ProcessMessage(ProcessingInfoBase request, Type[] expectedResponses, bool throwOnError = true,
                                                         int userId = -1, int localeId = -1,
-                                                     [CallerMemberName] string __lM = "", [CallerLineNumber] int __lN = 0)
+                                                     [CallerMemberName] string callerMember = "", [CallerLineNumber] int callerLine = 0)
         {
-            return CommServRef.HandleMessage(request, expectedResponses, throwOnError, userId, localeId, __lM, __lN).Item2;
+            return CommServRef.HandleMessage(request, expectedResponses, throwOnError, userId, localeId, callerMember, callerLine).Item2;
         }
 
         protected ProcessingInfoBase ProcessMessage(ProcessingInfoBase request, Type[] expectedResponses, string xmlFeature, bool throwOnError = true,
                                                         int userId = -1, int localeId = -1,
-                                                     [CallerMemberName] string __lM = "", [CallerLineNumber] int __lN = 0)
+                                                     [CallerMemberName] string callerMember = "", [CallerLineNumber] int callerLine = 0)
         {
-            return CommServRef.HandleMessageAppManager(request, xmlFeature, throwOnError, userId, localeId, __lM, __lN).Item2;
+            return CommServRef.HandleMessageAppManager(request, xmlFeature, throwOnError, userId, localeId, callerMember, callerLine).Item2;
         }
 
         public char directorySeparator { get; } = Path.DirectorySeparatorChar;
@@ -213,16 +213,16 @@ namespace GALLANIX.WebServer.Handlers {
                 {
                     IWebSessionInfoService curSession = this.GetService<IWebSessionInfoService>();
                     if (curSession != null) {
-                        __localeInfo = new LocaleEntity() { localeId = (int)curSession.LocaleId, localeName = curSession.LocaleString };
+                        _localeInfo = new LocaleEntity() { localeId = (int)curSession.LocaleId, localeName = curSession.LocaleString };
                     }
-                    return __localeInfo;
+                    return _localeInfo;
                 }
-                return __localeInfo ?? Fetch();
+                return _localeInfo ?? Fetch();
             }
         }
 
         private UserEntity _userInfo;
-        private LocaleEntity __localeInfo;
+        private LocaleEntity _localeInfo;
 
         protected T GetService<T>() {
             T service = default(T);
@@ -248,13 +248,13 @@ namespace GALLANIX.WebServer.Handlers {
             return service;
         }
 
-        protected string GetGlobalParam(string paramName, [CallerMemberName] string __lM = "", [CallerLineNumber] int __lN = 0) {
-            return _sta_backend?.GetGlobalParam(paramName, __lM, __lN) ?? string.Empty;
+        protected string GetGlobalParam(string paramName, [CallerMemberName] string callerMember = "", [CallerLineNumber] int callerLine = 0) {
+            return _sta_backend?.GetGlobalParam(paramName, callerMember, callerLine) ?? string.Empty;
         }
 
-        public T GetGlobalParam<T>(string paramName, T @default, [CallerMemberName] string __lM = "", [CallerLineNumber] int __lN = 0) {
+        public T GetGlobalParam<T>(string paramName, T @default, [CallerMemberName] string callerMember = "", [CallerLineNumber] int callerLine = 0) {
             if (_sta_backend != null)
-                return _sta_backend.GetGlobalParam<T>(paramName, @default, __lM, __lN);
+                return _sta_backend.GetGlobalParam<T>(paramName, @default, callerMember, callerLine);
             return default(T);
         }
 
