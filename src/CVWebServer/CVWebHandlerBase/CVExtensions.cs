@@ -51,20 +51,18 @@ namespace GALLANIX.WebServer.ExtensionMethods {
             try {
                 xmlStr = XmlManagedMsg.XMLEncoder.encode(obj);
             } catch (Exception ex) {
-                HandlerException ce = new HandlerException(HttpStatusCode.InternalServerError, 1,
+                throw new HandlerException(HttpStatusCode.InternalServerError, 1,
                 "XML encoding failed with error " + ex.Message);
-                throw ce;
             }
             return xmlStr;
         }
 
         public static void LoadXML(this CSMessageBase obj, string xml) {
             try {
-                obj = (CSMessageBase)ReadXml(xml, obj);
+                ReadXml(xml, obj);
             } catch(Exception ex) {
-                HandlerException ce = new HandlerException(HttpStatusCode.InternalServerError, 1,
+                throw new HandlerException(HttpStatusCode.InternalServerError, 1,
                 "XML decoding failed with error " + ex.Message);
-                throw ce;
             }
         }
 
@@ -73,20 +71,18 @@ namespace GALLANIX.WebServer.ExtensionMethods {
             try {
                 jsonStr = XmlManagedMsg.JsonEncoder.encode(obj, false, true);
             } catch (Exception ex) {
-                HandlerException ce = new HandlerException(HttpStatusCode.InternalServerError, 1,
+                throw new HandlerException(HttpStatusCode.InternalServerError, 1,
                 "Json encoding failed with error " + ex.Message);
-                throw ce;
             }
             return jsonStr;
         }
 
         public static void LoadJson(this CSMessageBase obj, string json) {
             try {
-                obj = (CSMessageBase)ReadJson(json, obj);
+                ReadJson(json, obj);
             } catch (Exception ex) {
-                HandlerException ce = new HandlerException(HttpStatusCode.InternalServerError, 1,
+                throw new HandlerException(HttpStatusCode.InternalServerError, 1,
                 "Json decoding failed with error " + ex.Message);
-                throw ce;
             }
         }
     }

@@ -213,7 +213,7 @@ namespace GALLANIX.WebServer.Handlers {
                 {
                     IWebSessionInfoService curSession = this.GetService<IWebSessionInfoService>();
                     if (curSession != null) {
-                        _localeInfo = new LocaleEntity() { localeId = (int)curSession.LocaleId, localeName = curSession.LocaleString };
+                        _localeInfo = new LocaleEntity() { localeId = curSession.LocaleId, localeName = curSession.LocaleString };
                     }
                     return _localeInfo;
                 }

@@ -10,9 +10,7 @@ namespace GALLANIX.WebServer.Handlers {
             DataContractJsonSerializer ser = new DataContractJsonSerializer(obj.GetType());
             MemoryStream ms = new MemoryStream();
             ser.WriteObject(ms, obj);
-            string jsonString = Encoding.UTF8.GetString(ms.ToArray());
-            return jsonString;
-
+            return Encoding.UTF8.GetString(ms.ToArray());
         }
         public static T Deserialize<T>(string json) {
             T obj = Activator.CreateInstance<T>();
